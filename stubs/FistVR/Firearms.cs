@@ -215,6 +215,7 @@ namespace FistVR
                 chamber.ShowOnUnspent.SetActive(false);
                 loader.Chambers.Add(chamber);
                 Chambers[i].Unload();
+                Chambers[i].UpdateProxyDisplay();
             }
             CylinderLoaded = false;
             FrameLoop.Awaken(go);
