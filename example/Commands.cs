@@ -224,6 +224,10 @@ public partial class Scene
         {
             value = new Vector3(Number(values[0]), Number(values[1]), Number(values[2]));
         }
+        else if (values[0] == "none" && typeof(UnityEngine.Object).IsAssignableFrom(type))
+        {
+            value = null;
+        }
         else if (type == typeof(GameObject))
         {
             value = Find(values[0]);
