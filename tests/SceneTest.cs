@@ -21,6 +21,7 @@ public abstract class SceneTest : IDisposable
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Console.SetOut(m_output);
         Scene = new Scene();
+        Printed();
     }
 
     public void Dispose()
