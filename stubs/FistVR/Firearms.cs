@@ -14,7 +14,7 @@ namespace FistVR
         public Suppressor CurrentSuppressor;
         public MuzzleBrake CurrentMuzzleBrake;
         public AttachableMeleeWeapon CurrentAttachableMeleeWeapon;
-        public List<MuzzleDevice> MuzzleDevices = new List<MuzzleDevice>();
+        private readonly List<MuzzleDevice> m_muzzleDevices = new List<MuzzleDevice>();
         private Transform m_currentMuzzle;
 
         public override void BeginInteraction(FVRViveHand hand)
@@ -92,15 +92,15 @@ namespace FistVR
 
         public void RegisterMuzzleDevice(MuzzleDevice device)
         {
-            if (!MuzzleDevices.Contains(device))
+            if (!m_muzzleDevices.Contains(device))
             {
-                MuzzleDevices.Add(device);
+                m_muzzleDevices.Add(device);
             }
         }
 
         public void DeRegisterMuzzleDevice(MuzzleDevice device)
         {
-            MuzzleDevices.Remove(device);
+            m_muzzleDevices.Remove(device);
         }
 
         public void RegisterSuppressor(Suppressor suppressor)

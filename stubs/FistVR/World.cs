@@ -126,8 +126,7 @@ namespace FistVR
 
     public enum FVRSoundEnvironment
     {
-        Forest,
-        InsideSmall
+        Forest
     }
 
     public enum FireArmRoundType
@@ -138,8 +137,7 @@ namespace FistVR
 
     public enum FireArmRoundClass
     {
-        FMJ,
-        JHP
+        FMJ
     }
 
     public enum MatSoundType

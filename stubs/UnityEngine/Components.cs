@@ -88,9 +88,8 @@ namespace UnityEngine
         {
         }
 
-        public Material(Material source)
+        internal Material(Material source)
         {
-            name = source.name;
             m_offsets = new Dictionary<string, Vector2>(source.m_offsets);
         }
 

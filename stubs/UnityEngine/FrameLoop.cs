@@ -16,7 +16,7 @@ namespace UnityEngine
 
     public static class FrameLoop
     {
-        public const float FrameSeconds = 0.02f;
+        private const float FrameSeconds = 0.02f;
 
         private static readonly List<Component> s_live = new List<Component>();
         private static readonly HashSet<Component> s_started = new HashSet<Component>();
