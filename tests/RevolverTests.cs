@@ -208,6 +208,8 @@ public class RevolverTests : SceneTest
         Assert.Contains("[revolver] recoil", printed);
         Assert.Contains("[revolver] gunshot FMJ", printed);
         Assert.False(Revolver.Chambers[1].IsFull);
+        Assert.True(Scene.Find("revolver/ProxyCylinder/Chamber1/Spent").activeSelf);
+        Assert.False(Scene.Find("revolver/ProxyCylinder/Chamber1/Unspent").activeSelf);
         Run("tick");
         Assert.Equal(0f, AngleX("revolver/Hammer"), 2);
     }
@@ -364,5 +366,11 @@ public class RevolverTests : SceneTest
         Assert.Equal(0, Scene.Find("barrel").layer);
         Run("grab right revolver", "belt revolver on");
         Assert.Equal(0, Scene.Find("barrel").layer);
+        Run("release right", "belt revolver on", "grab left revolver");
+        Assert.Null(Revolver.QuickbeltSlot);
+        Assert.Equal(0, Scene.Find("barrel").layer);
+        Run("grab right revolver");
+        Assert.Same(Get<FVRViveHand>("right"), Revolver.m_hand);
+        Assert.True(Revolver.IsHeld);
     }
 }

@@ -255,7 +255,7 @@ namespace FistVR
         public GameObject ShowOnUnspent;
 
         /// <summary>
-        /// True for a full, unspent chamber, which is then spent.
+        /// True for a full, unspent chamber, which is then spent and shows its spent cap.
         /// </summary>
         public bool Fire()
         {
@@ -264,6 +264,7 @@ namespace FistVR
                 return false;
             }
             IsSpent = true;
+            UpdateProxyDisplay();
             return true;
         }
 

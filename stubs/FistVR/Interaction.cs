@@ -247,7 +247,8 @@ namespace FistVR
         }
 
         /// <summary>
-        /// Takes the object when it allows it, letting go of what the hand held before.
+        /// Takes the object when it allows it, letting go of what the hand held before; the object
+        /// leaves the other hand and its quickbelt slot.
         /// </summary>
         public bool Grab(FVRInteractiveObject obj)
         {
@@ -256,6 +257,15 @@ namespace FistVR
                 return false;
             }
             Release();
+            if (OtherHand != null && OtherHand.CurrentInteractable == obj)
+            {
+                OtherHand.Release();
+            }
+            FVRPhysicalObject physical = obj as FVRPhysicalObject;
+            if (physical != null && physical.QuickbeltSlot != null)
+            {
+                physical.SetQuickBeltSlot(null);
+            }
             obj.BeginInteraction(this);
             return true;
         }
