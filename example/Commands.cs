@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -195,6 +196,8 @@ public partial class Scene
         }
         FieldInfo field = member as FieldInfo;
         Type type = field != null ? field.FieldType : ((PropertyInfo)member).PropertyType;
+        // The element type of a T[] or List<T> field.
+        Type element = type.IsArray ? type.GetElementType() : (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null);
         object value;
         if (type == typeof(bool))
         {
@@ -224,17 +227,22 @@ public partial class Scene
         {
             value = new Vector3(Number(values[0]), Number(values[1]), Number(values[2]));
         }
-        else if (values[0] == "none" && typeof(UnityEngine.Object).IsAssignableFrom(type))
+        else if (values[0] == "none" && !type.IsValueType)
         {
             value = null;
         }
-        else if (type == typeof(GameObject))
+        else if (IsObjectReference(type))
         {
-            value = Find(values[0]);
+            value = Reference(type, values[0]);
         }
-        else if (typeof(Component).IsAssignableFrom(type))
+        else if (IsObjectReference(element))
         {
-            value = Find(values[0]).GetComponents<Component>().FirstOrDefault(type.IsInstanceOfType);
+            Array items = Array.CreateInstance(element, values.Length);
+            for (int i = 0; i < values.Length; i++)
+            {
+                items.SetValue(Reference(element, values[i]), i);
+            }
+            value = type.IsArray ? items : Activator.CreateInstance(type, items);
         }
         else
         {
@@ -248,6 +256,20 @@ public partial class Scene
         {
             ((PropertyInfo)member).SetValue(target, value);
         }
+    }
+
+    private static bool IsObjectReference(Type type)
+    {
+        return type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
+    }
+
+    /// <summary>
+    /// The named object, or its first component of the given type.
+    /// </summary>
+    private object Reference(Type type, string path)
+    {
+        GameObject go = Find(path);
+        return type == typeof(GameObject) ? go : go.GetComponents<Component>().FirstOrDefault(type.IsInstanceOfType);
     }
 
     private static void Show(Transform t, string indent)

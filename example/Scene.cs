@@ -20,10 +20,11 @@ public partial class Scene
 
         GameObject gm = Make("GM", null, Vector3.zero);
         gm.AddComponent<GM>();
+        GM.CurrentSceneSettings = gm.AddComponent<FVRSceneSettings>();
         roots.Add(gm);
         GameObject player = Make("player", null, Vector3.zero);
-        GM.CurrentPlayerBody = new FVRPlayerBody { Head = Make("Head", player.transform, new Vector3(0f, 1.7f, 0f)).transform };
-        GM.CurrentSceneSettings = new FVRSceneSettings();
+        GM.CurrentPlayerBody = player.AddComponent<FVRPlayerBody>();
+        GM.CurrentPlayerBody.Head = Make("Head", player.transform, new Vector3(0f, 1.7f, 0f)).transform;
         roots.Add(player);
 
         roots.Add(BuildRevolver());
@@ -33,10 +34,8 @@ public partial class Scene
         roots.Add(BuildWatch());
         roots.Add(BuildBall());
 
-        GameObject wall = Make("wall", null, new Vector3(0f, 1f, 3f));
-        wall.AddComponent<Collider>();
-        wall.AddComponent<PMat>().MatDef = new MatDef { SoundType = MatSoundType.Concrete };
-        roots.Add(wall);
+        roots.Add(Surface("wall", new Vector3(0f, 1f, 3f), MatSoundType.Concrete));
+        roots.Add(Surface("floor", Vector3.zero, MatSoundType.Metal));
 
         FVRViveHand left = BuildHand("left", new Vector3(-0.2f, 1f, 0.2f));
         FVRViveHand right = BuildHand("right", new Vector3(0.2f, 1f, 0.2f));
@@ -60,6 +59,17 @@ public partial class Scene
         GameObject go = new GameObject(name);
         go.transform.parent = parent;
         go.transform.localPosition = localPosition;
+        return go;
+    }
+
+    /// <summary>
+    /// A static collider (no Rigidbody) whose material sounds as the given type.
+    /// </summary>
+    private static GameObject Surface(string name, Vector3 position, MatSoundType soundType)
+    {
+        GameObject go = Make(name, null, position);
+        go.AddComponent<Collider>();
+        go.AddComponent<PMat>().MatDef = new MatDef { SoundType = soundType };
         return go;
     }
 

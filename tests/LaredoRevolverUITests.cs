@@ -1,4 +1,3 @@
-using FistVR;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -46,14 +45,10 @@ public class LaredoRevolverUITests : SceneTest
     [Fact]
     public void WithoutARevolverItShowsZeroOfSix()
     {
-        GameObject go = new GameObject("loose ui");
-        LaredoRevolverUI ui = go.AddComponent<LaredoRevolverUI>();
-        ui.UItext = go.AddComponent<Text>();
-        ui.MaxAmmoText = new GameObject("max").AddComponent<Text>();
-        FrameLoop.Awaken(go);
-        Run("tick");
-        Assert.Equal("0", ui.UItext.text);
-        Assert.Equal("6", ui.MaxAmmoText.text);
+        Run("set laredo Chambers none", "tick");
+        Assert.Equal("0", Text("AmmoText"));
+        Assert.Equal("6", Text("MaxAmmoText"));
+        Assert.Equal("", Text("AmmoTypeText"));
     }
 
     [Fact]

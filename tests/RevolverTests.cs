@@ -217,12 +217,13 @@ public class RevolverTests : SceneTest
     [Fact]
     public void InfiniteAmmoKeepsTheRound()
     {
-        GM.CurrentSceneSettings.IsAmmoInfinite = true;
+        Run("set GM IsAmmoInfinite true");
         GrabAndCock();
         Run("input right TriggerFloat 1", "tick");
         Assert.Contains("shot fired", Printed());
         Assert.True(Revolver.Chambers[1].IsFull);
         Assert.False(Revolver.Chambers[1].IsSpent);
+        Assert.True(Scene.Find("revolver/ProxyCylinder/Chamber1/Unspent").activeSelf);
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using FistVR;
 using UnityEngine;
 using Xunit;
 
@@ -19,8 +18,7 @@ public class SportsBallTests : SceneTest
         Assert.Contains("sound ball impact", Printed());
         Run("set ball CausesSonicEventOnSoundPlay true", "tick 5", "hit ball 4");
         Assert.Contains("sonic event: loudness 5, range 5", Printed());
-        Scene.Find("wall").GetComponent<PMat>().MatDef.SoundType = MatSoundType.Metal;
-        Run("tick 5", "hit ball 4");
+        Run("tick 5", "hit ball 4 floor");
         Assert.Contains("sonic event: loudness 7.5", Printed());
         Run("tick 5", "hit ball 0.3");
         Assert.Equal("", Printed());
@@ -46,8 +44,7 @@ public class SportsBallTests : SceneTest
         Run("hit ball 4 revolver");
         Assert.Contains("ball impact", Printed());
         Run("tick 5", "set ball SoundOnRB false", "hit ball 4 revolver", "set ball SoundOnRB true");
-        Scene.Find("ball").GetComponent<SportsBall>().IgnoreRBs.Add(Get<Rigidbody>("revolver"));
-        Run("hit ball 4 revolver");
+        Run("set ball IgnoreRBs revolver", "hit ball 4 revolver");
         Assert.Equal("", Printed());
     }
 

@@ -230,12 +230,12 @@ namespace FistVR
         public bool IsDoubleActionTrigger;
 
         /// <summary>
-        /// The classes of the loaded rounds, spent or not.
+        /// The classes of the loaded rounds, spent or not; none without a chamber array.
         /// </summary>
         public List<FireArmRoundClass> GetChamberRoundList()
         {
             List<FireArmRoundClass> rounds = new List<FireArmRoundClass>();
-            foreach (FVRFireArmChamber chamber in Chambers)
+            foreach (FVRFireArmChamber chamber in Chambers ?? new FVRFireArmChamber[0])
             {
                 if (chamber.IsFull)
                 {

@@ -51,7 +51,7 @@ namespace FistVR
         }
     }
 
-    public class FVRPlayerBody
+    public class FVRPlayerBody : MonoBehaviour
     {
         public Transform Head;
         public bool IsInfiniteAmmo;
@@ -69,7 +69,7 @@ namespace FistVR
         }
     }
 
-    public class FVRSceneSettings
+    public class FVRSceneSettings : MonoBehaviour
     {
         public bool IsAmmoInfinite;
         public float MaxImpactSoundEventDistance = 50f;
