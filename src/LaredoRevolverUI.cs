@@ -532,12 +532,10 @@ public class LaredoRevolverUI : MonoBehaviour
 
     public static int LerpInt(int a, int b, float lerp)
     {
-        bool flag = a == 0;
-        // Rounds up: from 2 toward 6 at 0.2 gives 2.8, shown as 3. A result of 1 reached from 0 is
-        // forced back to 0.
-        a = Mathf.CeilToInt(Mathf.Lerp(a, b, lerp));
-        if (a == 1 && flag)
-            a = 0;
+        // Rounds toward the target: from 2 toward 6 at 0.2 gives 2.8, shown as 3, and from 6
+        // toward 5 gives 5.8, shown as 5.
+        float f = Mathf.Lerp(a, b, lerp);
+        a = b > a ? Mathf.CeilToInt(f) : Mathf.FloorToInt(f);
 
         return a;
     }

@@ -29,7 +29,7 @@ public class LaredoRevolverUITests : SceneTest
     }
 
     [Fact]
-    public void CounterTicksUpWhenLerping()
+    public void CounterTicksUpAndDownWhenLerping()
     {
         Run("set laredo enableDispLerp true", "set laredo DispLerpAmt 0.2");
         string shown = "";
@@ -40,6 +40,10 @@ public class LaredoRevolverUITests : SceneTest
         }
         Assert.Equal("234566", shown);
         Assert.Equal("6", Text("MaxAmmoText"));
+        Run("chambers laredo FFFFFE", "tick");
+        Assert.Equal("5", Text("AmmoText"));
+        Run("chambers laredo EEEEEE", "tick 10", "chambers laredo FEEEEE", "tick");
+        Assert.Equal("1", Text("AmmoText"));
     }
 
     [Fact]
@@ -61,7 +65,7 @@ public class LaredoRevolverUITests : SceneTest
         Assert.Equal(4, last);
         Assert.Equal("123", LaredoRevolverUI.PadStringNumberToAmt("123", 2));
         Assert.Equal(3, LaredoRevolverUI.LerpInt(2, 6, 0.2f));
-        Assert.Equal(0, LaredoRevolverUI.LerpInt(0, 1, 0.2f));
+        Assert.Equal(1, LaredoRevolverUI.LerpInt(0, 1, 0.2f));
         Assert.Equal(2, LaredoRevolverUI.LerpInt(1, 2, 0.2f));
     }
 
