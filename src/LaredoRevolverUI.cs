@@ -134,6 +134,15 @@ public class LaredoRevolverUI : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        // The copy taken in CacheMaterialInstance is not freed with the renderer.
+        if (_instantiatedRoundsMaterial != null)
+        {
+            Destroy(_instantiatedRoundsMaterial);
+        }
+    }
+
     private void Update()
     {
         // Retried every frame until a Revolver is found. Until then, ammo reads 0 and max ammo
