@@ -87,9 +87,9 @@ public class HammerAddon : MonoBehaviour
             if (normalizedPull >= FireThreshold)
             {
                 _hasStruck = true;
-                // T goes to 0 so the hammer sits at HammerRest until the sear resets. After the
-                // reset it follows the current pull again.
-                _currentHammerT = 0f;
+                // The hammer starts its strike toward HammerRest at StrikeSpeed and sits there until
+                // the sear resets. After the reset it follows the current pull again.
+                _currentHammerT = Mathf.MoveTowards(_currentHammerT, 0f, StrikeSpeed * Time.deltaTime);
 
                 if (EnableDebugLogging)
                     Debug.Log("[HammerAddon] Hammer struck forward.");
