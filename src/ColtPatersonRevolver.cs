@@ -680,6 +680,9 @@ public class ColtPatersonRevolver : RevolvingShotgun
                     if (ejectedLoader != null)
                     {
                         ApplyCapVisualsToEjectedSpeedloader(ejectedLoader);
+                        // Shown on the loose cylinder already, so FVRUpdate leaves a loader held
+                        // in a hand alone.
+                        m_wasCylinderLoaded = false;
                         if (ejectedLoader.RootRigidbody != null)
                         {
                             ejectedLoader.RootRigidbody.velocity = hand.Input.VelLinearWorld + (transform.right * 0.5f);
