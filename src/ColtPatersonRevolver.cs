@@ -216,17 +216,17 @@ public class ColtPatersonRevolver : RevolvingShotgun
         }
 
         // Cache well triggers
-        var set = GetComponentsInChildren<Collider>(true);
-        for (int i = 0; i < set.Length; i++)
+        var colliders = GetComponentsInChildren<Collider>(true);
+        for (int i = 0; i < colliders.Length; i++)
         {
-            if (set[i].CompareTag("FVRFireArmReloadTriggerWell"))
+            if (colliders[i].CompareTag("FVRFireArmReloadTriggerWell"))
             {
-                m_cachedReloadWellColliders.Add(set[i]);
+                m_cachedReloadWellColliders.Add(colliders[i]);
                 // The first tagged collider found becomes the load trigger when none is assigned.
                 // All tagged colliders are toggled with reload availability.
                 if (CylinderLoadTrigger == null)
                 {
-                    CylinderLoadTrigger = set[i].gameObject;
+                    CylinderLoadTrigger = colliders[i].gameObject;
                 }
             }
         }
@@ -737,11 +737,11 @@ public class ColtPatersonRevolver : RevolvingShotgun
             if (m_hand != null && m_hand.OtherHand != null && HammerFanDir != null && IsInBattery())
             {
                 Vector3 offHandVelocity = m_hand.OtherHand.Input.VelLinearWorld;
-                // This value is a distance. The fan needs the off palm within 0.15 m of
-                // HammerFanDir, moving faster than 1 m/s within 60 degrees of its forward axis.
-                float dotAlignment = Vector3.Distance(m_hand.OtherHand.PalmTransform.position, HammerFanDir.position);
+                // The fan needs the off palm within 0.15 m of HammerFanDir, moving faster than
+                // 1 m/s within 60 degrees of its forward axis.
+                float palmDistance = Vector3.Distance(m_hand.OtherHand.PalmTransform.position, HammerFanDir.position);
 
-                if (dotAlignment < 0.15f && Vector3.Angle(offHandVelocity, HammerFanDir.forward) < 60f && offHandVelocity.magnitude > 1.0f)
+                if (palmDistance < 0.15f && Vector3.Angle(offHandVelocity, HammerFanDir.forward) < 60f && offHandVelocity.magnitude > 1.0f)
                 {
                     CockHammer(12f);
                 }
