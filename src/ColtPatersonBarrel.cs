@@ -152,15 +152,15 @@ public class ColtPatersonBarrel : FVRPhysicalObject
 		}
 		// Clears the slot only if this attachment is the one currently set, so a different
 		// suppressor, brake or melee weapon on the gun stays registered.
-		if (att is Suppressor && fireArm.CurrentSuppressor == (Suppressor)att)
+		if (att is Suppressor && fireArm.CurrentSuppressor == att)
 		{
 			fireArm.RegisterSuppressor(null);
 		}
-		if (att is MuzzleBrake && fireArm.CurrentMuzzleBrake == (MuzzleBrake)att)
+		if (att is MuzzleBrake && fireArm.CurrentMuzzleBrake == att)
 		{
 			fireArm.RegisterMuzzleBrake(null);
 		}
-		if (att is AttachableMeleeWeapon && fireArm.CurrentAttachableMeleeWeapon == (AttachableMeleeWeapon)att)
+		if (att is AttachableMeleeWeapon && fireArm.CurrentAttachableMeleeWeapon == att)
 		{
 			fireArm.RegisterAttachedMeleeWeapon(null);
 		}
