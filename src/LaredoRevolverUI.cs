@@ -156,14 +156,12 @@ public class LaredoRevolverUI : MonoBehaviour
         if (_isUItextNotNull)
         {
             // Each counter keeps its own last value, so current and max ammo lerp independently.
-            string ammoText = CalculateAmmoCounterAmount(currentAmmo, ref lastAmountOfBullets, enableDispLerp, DispLerpAmt, AddMinCharLength, MinCharLength);
-            UItext.text = ammoText;
+            UItext.text = CalculateAmmoCounterAmount(currentAmmo, ref lastAmountOfBullets, enableDispLerp, DispLerpAmt, AddMinCharLength, MinCharLength);
         }
 
         if (_isMaxAmmoTextNotNull)
         {
-            string maxAmmoTextValue = CalculateAmmoCounterAmount(maxAmmo, ref lastAmountOfMaxBullets, enableLerpForMaxAmmo, DispLerpAmt, AddMinCharLength, MinCharLength);
-            MaxAmmoText.text = maxAmmoTextValue;
+            MaxAmmoText.text = CalculateAmmoCounterAmount(maxAmmo, ref lastAmountOfMaxBullets, enableLerpForMaxAmmo, DispLerpAmt, AddMinCharLength, MinCharLength);
         }
 
         if (_isammoTypeTextNotNull)
@@ -544,9 +542,7 @@ public class LaredoRevolverUI : MonoBehaviour
         // Rounds toward the target: from 2 toward 6 at 0.2 gives 2.8, shown as 3, and from 6
         // toward 5 gives 5.8, shown as 5.
         float f = Mathf.Lerp(a, b, lerp);
-        a = b > a ? Mathf.CeilToInt(f) : Mathf.FloorToInt(f);
-
-        return a;
+        return b > a ? Mathf.CeilToInt(f) : Mathf.FloorToInt(f);
     }
 
     /// <summary>
