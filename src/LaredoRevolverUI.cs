@@ -184,21 +184,19 @@ public class LaredoRevolverUI : MonoBehaviour
             }
         }
 
-        // --- PHYSICAL GUN UI REFRESH PIPELINE ---
-        
-        // 1. Update physical low ammo mesh renderer
+        // Update physical low ammo mesh renderer
         UpdateLowAmmoMesh(currentAmmo);
 
-        // 2. Update chamber pips
+        // Update chamber pips
         UpdatePips();
 
-        // 3. Update rounds-left counter screen
+        // Update rounds-left counter screen
         UpdateRoundsDisplay(currentAmmo);
 
-        // 4. Update empty gun visibility & flicker reload mesh
+        // Update empty gun visibility & flicker reload mesh
         UpdateEmptyGunVisuals(currentAmmo);
 
-        // 5. Validate low ammo warnings
+        // Validate low ammo warnings
         if (enableLowAmmoWarning)
         {
             UpdateLowAmmoWarning(currentAmmo, maxAmmo);
