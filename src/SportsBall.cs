@@ -52,7 +52,7 @@ public class SportsBall : MonoBehaviour
     public bool EnableSpiralThrow = false;
 
     [Tooltip("Local-space axis pointing from tip to tip along the football's length (e.g. 0,0,1 for +Z or 0,1,0 for +Y).")]
-    public Vector3 LocalSpiralAxis = new Vector3(0f, 0f, 1f);
+    public Vector3 LocalSpiralAxis = Vector3.forward;
 
     [Tooltip("Reverses the axial spin direction (left-handed vs right-handed spiral).")]
     public bool InvertSpinDirection = false;
